@@ -1,4 +1,4 @@
-using ScatterAroundExpanded.Scripts.Enums;
+using static ScatterAroundExpanded.Scripts.Enums;
 using ScatterAroundExpanded.Scripts;
 using System;
 using System.Collections.Generic;

@@ -1,5 +1,5 @@
 using ScatterAroundExpanded.Scripts;
-using ScatterAroundExpanded.Scripts.Enums;
+using static ScatterAroundExpanded.Scripts.Enums;
 using System;
 using System.Collections.Generic;
 using System.IO;

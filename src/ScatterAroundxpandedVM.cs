@@ -86,7 +86,7 @@ namespace ScatterAroundExpanded
             // Walks from the pressed widget to its parent, then child 1 and its child 0, whose id
             // holds the row number. The layout must keep this shape.
             _latestMouseUpWidgetWhenActivatedVM = ScatterAroundExpanded._movie.RootWidget.EventManager.LatestMouseDownWidget.ParentWidget.GetChild(1).GetChild(0).Id;
-            GroupManager.GroupManagerInstance.SetSelectedGroup((int.Parse(_latestMouseUpWidgetWhenActivatedVM)) + 1, justSelect: true);
+            GroupManager.GroupManagerInstance.SetSelectedGroup((int.Parse(_latestMouseUpWidgetWhenActivatedVM)) + 1, IsShowed: true);
             ScatterAroundExpanded._datasources.UpdateMarkerCount(Mission.Current.Scene.FindEntitiesWithTag(Constants.CURSOR_MARKER).ToList());
 
         }
@@ -96,7 +96,7 @@ namespace ScatterAroundExpanded
             // The previous selection is restored afterwards, so flipping a group's visibility
             // never changes which group is selected.
             GroupManager.Group lastMarker = GroupManager.GroupManagerInstance.selectedGroup;
-            GroupManager.GroupManagerInstance.SetSelectedGroup(HintMarker, justSelect: false);
+            GroupManager.GroupManagerInstance.SetSelectedGroup(HintMarker, IsShowed: false);
             GroupManager.GroupManagerInstance.selectedGroup.IsActive = !GroupManager.GroupManagerInstance.selectedGroup.IsActive;
             GroupManager.GroupManagerInstance.selectedGroup = lastMarker;
             ScatterAroundExpanded._datasources.UpdateMarkerCount(Mission.Current.Scene.FindEntitiesWithTag(Constants.CURSOR_MARKER).ToList());
