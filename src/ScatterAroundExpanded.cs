@@ -47,6 +47,7 @@ namespace ScatterAroundExpanded
 		private DateTime lastMarkerDeletedTimer;
 		public ScatterAroundExpanded(Mission _mission)
 		{
+			_instanceMain = this;
 			new GroupManager();
 			this.lastMarkerPosedTimer = DateTime.Now;
 			this.lastMarkerDeletedTimer = DateTime.Now;
