@@ -262,7 +262,7 @@ namespace ScatterAroundExpanded
 				// CustomMarkerFollowCursor having created the cursor earlier in this method.
 				SpawnCustomMarker(this.cursorMarker.GetGlobalFrame(), this.markerWantedToSpawn);
 				this.lastMarkerPosedTimer = DateTime.Now;
-				_datasources.UpdateMarkerCount(allCustomMarkerList);
+				_datasources.UpdateMarkerCount(Mission.Current.Scene.FindEntitiesWithTag(Constants.CURSOR_MARKER).ToList());
 			}
 
 			if (Input.IsKeyPressed(InputKey.J))
@@ -337,7 +337,7 @@ namespace ScatterAroundExpanded
 				{
 					_datasources.ButtonActivation();
 				}
-				_datasources.UpdateMarkerCount(allCustomMarkerList);
+				_datasources.UpdateMarkerCount(Mission.Current.Scene.FindEntitiesWithTag(Constants.CURSOR_MARKER).ToList());
 			}
 
 			if (Input.IsKeyPressed(InputKey.RightAlt))
