@@ -22,7 +22,7 @@ namespace Example
 	public class Host
 	{
 		private readonly InputContext _input = new InputContext();
-		private MBSubModuleBase _subModule;
+		private readonly MBSubModuleBase _subModule;
 		private Mission _mission;
 		private MissionScreen _screen;
 
@@ -204,11 +204,8 @@ namespace Example
 		private IEnumerable<GauntletLayer> Layers => _screen.Layers.OfType<GauntletLayer>();
 
 		private Widget FindShownWidget(string id)
-		{
-			Widget found = Layers.SelectMany(layer => layer.Movies).Select(movie => Find(movie.RootWidget, id)).FirstOrDefault(w => w != null)
+			=> Layers.SelectMany(layer => layer.Movies).Select(movie => Find(movie.RootWidget, id)).FirstOrDefault(w => w != null)
 				?? throw new ArgumentException("no shown widget " + id);
-			return found;
-		}
 
 		private static Widget Find(Widget widget, string id)
 			=> !widget.IsVisible ? null : widget.Id == id ? widget : widget.Children.Select(child => Find(child, id)).FirstOrDefault(w => w != null);
