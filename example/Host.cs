@@ -197,8 +197,6 @@ namespace Example
 			{
 				view.OnMissionScreenTick(0.05f);
 			}
-			_input.KeysPressed.Clear();
-			_input.KeysDown.Clear();
 		}
 
 		private IEnumerable<GauntletLayer> Layers => _screen.Layers.OfType<GauntletLayer>();

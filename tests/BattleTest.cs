@@ -43,6 +43,13 @@ namespace Tests
 		protected static List<GameEntity> Arrows => Mission.Current.Scene.FindEntitiesWithTag(Constants.CURSOR_MARKER).ToList();
 		protected static List<StrategicArea> Areas => Mission.Current.PlayerTeam.TeamAI.StrategicAreas;
 
+		protected static List<GameEntity> Entities()
+		{
+			var entities = new List<GameEntity>();
+			Mission.Current.Scene.GetEntities(ref entities);
+			return entities;
+		}
+
 		protected void Start(LauncherPlatformType platform = LauncherPlatformType.None) => _host = new Host(Game, platform);
 
 		protected static void WriteConfig(string folder, bool advanced)

@@ -18,13 +18,6 @@ namespace Tests
 		private static ScatterAroundxpandedVM Menu => Behaviour._datasources;
 		private static GameEntity Entity(string prefab) => Entities().Single(e => e.GetOldPrefabName() == prefab);
 
-		private static List<GameEntity> Entities()
-		{
-			var entities = new List<GameEntity>();
-			Mission.Current.Scene.GetEntities(ref entities);
-			return entities;
-		}
-
 		[Fact]
 		public void ModuleLoadOnSteamSwitchesBothPathsToTheWorkshopFolderHoldingTheConfig()
 		{

@@ -61,7 +61,7 @@ namespace Tests
 		{
 			OrderMenu();
 			Run("key H", "key J", "key H", "key F11", "click Toggle1");
-			List<MarkerEntity> markers = GroupManager.GroupManagerInstance.GetAllGroups()[0]._markerEntityList;
+			List<MarkerEntity> markers = Groups[0]._markerEntityList;
 			Assert.All(markers, m => Assert.Equal((false, White), (m.StrategicAreaScript.IsActive, m.BorderColor.ToUnsignedInteger())));
 			Run("key H");
 			Assert.Equal((false, White), (markers[2].StrategicAreaScript.IsActive, markers[2].BorderColor.ToUnsignedInteger()));
@@ -97,9 +97,7 @@ namespace Tests
 		{
 			Run("mission Battle Siege castle Attacker", "entity strategic_archer_point 1 1 0 Defender", "entity strategic_attacker_archer_position 2 2 0 Attacker",
 				"start", "tick", "key F11", "click ToggleNativePoints");
-			var entities = new List<GameEntity>();
-			Mission.Current.Scene.GetEntities(ref entities);
-			Assert.Equal(new[] { true, false }, entities.Take(2).Select(e => e.GetFirstScriptOfType<StrategicArea>().IsActive));
+			Assert.Equal(new[] { true, false }, Entities().Take(2).Select(e => e.GetFirstScriptOfType<StrategicArea>().IsActive));
 		}
 
 		[Fact]

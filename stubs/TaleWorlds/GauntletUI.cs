@@ -20,14 +20,10 @@ namespace TaleWorlds.ScreenSystem
 
 	public class InputRestrictions
 	{
-		public bool MouseVisibility { get; private set; }
 		public InputUsageMask InputUsageMask { get; private set; } = InputUsageMask.Invalid;
 
-		public void SetInputRestrictions(bool isMouseVisible = true, InputUsageMask mask = InputUsageMask.All)
-		{
-			MouseVisibility = isMouseVisible;
-			InputUsageMask = mask;
-		}
+		// The cursor itself is shown or hidden through MouseManager.
+		public void SetInputRestrictions(bool isMouseVisible = true, InputUsageMask mask = InputUsageMask.All) => InputUsageMask = mask;
 	}
 }
 

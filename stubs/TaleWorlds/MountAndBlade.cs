@@ -139,9 +139,9 @@ namespace TaleWorlds.MountAndBlade
 
 	public abstract class TacticComponent
 	{
-		protected TacticComponent(Team team) => Team = team;
-
-		public Team Team { get; }
+		protected TacticComponent(Team team)
+		{
+		}
 	}
 
 	public class TacticDefensiveLine : TacticComponent
