@@ -109,6 +109,9 @@ namespace Example
 				case "order":
 					_mission.IsOrderMenuOpen = a[0] == "open";
 					break;
+				case "agent":
+					_mission.MainAgent = a[0] == "on" ? _mission.PlayerTeam.TeamAgents[0] : null;
+					break;
 				case "key":
 					Key(a[0]);
 					break;
