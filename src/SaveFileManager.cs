@@ -90,8 +90,8 @@ namespace ScatterAroundExpanded
 		//method to save markers into xml file
 		public void SaveMarkersIntoFile(string saveName = "quicksave")
 		{
-			// Only IOException is caught here, and "Markers saved!" prints after the catch too. A
-			// failed write therefore shows both the error and the success message.
+			// Only IOException is caught here; a failed write shows the error and returns before
+			// "Markers saved!".
 			try
 			{
 				//if we got the file we serialize it
@@ -160,6 +160,7 @@ namespace ScatterAroundExpanded
 			{
 				//we say to the player something went wrong when we save
 				Utils.Print("Something went wrong during the save : " + e.Message);
+				return;
 			}
 			//tell player markers got saves
 			Utils.Print("Markers saved!");
@@ -212,6 +213,7 @@ namespace ScatterAroundExpanded
 						group._markerEntityList.ForEach(marker => marker.DeleteMarkerEntity());
 						group._markerEntityList.Clear();
 					});
+					ScatterAroundExpanded.ScatterAroundxpandedInstance.allCustomMarkerList.Clear();
 
 					//for each marker stored in our map
 					markerList.ForEach(marker =>

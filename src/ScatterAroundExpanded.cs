@@ -37,7 +37,7 @@ namespace ScatterAroundExpanded
 		private bool isCustomMarkersShown = false;
 
 		private GameEntity cursorMarker;
-		private List<GameEntity> allCustomMarkerList = new List<GameEntity>();
+		internal List<GameEntity> allCustomMarkerList = new List<GameEntity>();
 		public static GauntletLayer _layer;
 		public static IGauntletMovie _movie;
 		public static ScatterAroundxpandedVM _datasources;
@@ -162,11 +162,13 @@ namespace ScatterAroundExpanded
 					else
 					{
 						// Without a main agent there is no look frame to build a cursor from, so
-						// the existing cursor entity is removed. The field keeps its reference,
-						// however, so it is not null afterwards.
+						// the existing cursor entity is removed and the field cleared. A new RANGED
+						// cursor is built once the agent is back.
 						if (this.cursorMarker != null)
 						{
 							this.cursorMarker.Remove(1);
+							this.cursorMarker = null;
+							this.lastVisualMarkerType = Enums.MarkerType.RANGED;
 						}
 					}
 				}
@@ -608,6 +610,11 @@ namespace ScatterAroundExpanded
 
 			foreach (GameEntity entity in entities)
 			{
+				// The arrows AfterStart put over the custom scene points are not their children.
+				if (entity.HasTag(Constants.CUSTOM_MARKER_BASE))
+				{
+					entity.Remove(1);
+				}
 				if (entity.HasScriptOfType<StrategicArea>())
 				{
 					if (!entity.HasTag(Constants.PLAYER_START_POINT) && !entity.HasTag(Constants.CURSOR_MARKER))
@@ -634,6 +641,7 @@ namespace ScatterAroundExpanded
 				});
 				group._markerEntityList.Clear();
 			});
+			allCustomMarkerList.Clear();
 			Utils.Print("Every markers on the map deleted!", 1, 1, 1, 1);
 		}
 
@@ -649,6 +657,7 @@ namespace ScatterAroundExpanded
 				});
 				group._markerEntityList.Clear();
 			});
+			allCustomMarkerList.Clear();
 			Utils.Print("All players markers deleted!", 1, 1, 1, 1);
 		}
 
@@ -708,12 +717,11 @@ namespace ScatterAroundExpanded
 		private void ShowBaseStratArea(bool ToF)
 		{
 			// This only does work when the state changes, which avoids a full scene scan on every
-			// tick. It dereferences cursorMarker, so the cursor has to exist before the first
-			// change.
+			// tick. The cursor may not exist yet, e.g. with the order menu open on the first tick.
 			if (this.isCustomMarkersShown != ToF)
 			{
 				this.isCustomMarkersShown = ToF;
-				this.cursorMarker.SetVisibilityExcludeParents(ToF);
+				this.cursorMarker?.SetVisibilityExcludeParents(ToF);
 				List<GameEntity> entities = new List<GameEntity>();
 				Mission.Current.Scene.GetEntities(ref entities);
 

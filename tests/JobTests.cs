@@ -98,6 +98,16 @@ namespace Tests
 			Assert.IsType<ScatterAroundExpanded.PatchHarmony.StrategicAreaThrowable>(Areas[1]);
 			Assert.Equal(new[] { Constants.VISIBLE_ARROW_ARCHER, Constants.VISIBLE_ARROW_INFANTRY }, Arrows.Select(a => a.GetOldPrefabName()));
 			Assert.All(Arrows, a => Assert.Equal(new Color(1f, 0f, 0f, 1f).ToUnsignedInteger(), a.FactorColor));
+
+			Run("agent off", "tick", "tick", "agent on", "flag 30 0 0", "tick", "tick");
+			cursor = Mission.Current.Scene.FindEntityWithTag(Constants.CURSOR_MAIN);
+			Assert.Equal((Constants.VISIBLE_ARROW_INFANTRY, 30f), (cursor.GetOldPrefabName(), cursor.GlobalPosition.X));
+			Run("key J", "agent off", "tick", "agent on", "tick");
+			Assert.Equal(Constants.VISIBLE_ARROW_ARCHER, Mission.Current.Scene.FindEntityWithTag(Constants.CURSOR_MAIN)?.GetOldPrefabName());
+			Assert.DoesNotContain("Mod DISABLED", Run("hold H 0.3"));
+
+			Run("mission Battle FieldBattle scene_a Attacker", "start", "order open", "flag 10 0 0", "tick", "key H");
+			Assert.Single(Arrows);
 		}
 
 		[Fact]
@@ -180,11 +190,13 @@ namespace Tests
 			Run("key Numpad2");
 			Assert.Empty(Arrows);
 			Assert.Empty(Areas);
+			Assert.Equal("0", Run("key V").Trim());
 			Assert.Single(Entities(), e => e.GetOldPrefabName() == Constants.CUSTOM_STRATEGIC_ARCHER_POINT);
 			Run("key H", "key Numpad0");
 			Assert.DoesNotContain(Entities(), e => e.GetOldPrefabName() == Constants.CUSTOM_STRATEGIC_ARCHER_POINT);
 			Assert.Empty(Arrows);
 			Assert.Empty(Areas);
+			Assert.Equal("0", Run("key V").Trim());
 		}
 
 		[Fact]
@@ -198,6 +210,7 @@ namespace Tests
 			Assert.Equal((MarkerType.THROWABLE, 20f), (throwable.MarkerType, throwable.StrategicArcherPoint.GlobalPosition.X));
 			Assert.Equal((float)Math.Sin(0.03), ranged.CustomMarker.GetGlobalFrame().rotation.s.Y, 5);
 			Assert.Equal(new[] { ranged.StrategicAreaScript, throwable.StrategicAreaScript }, Areas);
+			Assert.Equal("1", Run("key ctrl+F", "key V").Split('\n', StringSplitOptions.RemoveEmptyEntries).Last().Trim());
 		}
 
 		[Fact]
@@ -294,12 +307,14 @@ namespace Tests
 		[Fact]
 		public void AnErrorDeletesThePlayersMarkersAndIdlesTheModForThatBattleOnly()
 		{
-			Run("mission Battle Siege castle Defender", "entity strategic_archer_point 1 1 0 Defender", "start", "order open");
+			WriteConfig(ModuleFolder, true);
+			Run("mission Battle Siege castle Defender", "entity strategic_archer_point 1 1 0 Defender", "start", "tick");
 			Assert.Single(Arrows);
-			Assert.Contains("Mod DISABLED during this scene", Run("tick"));
+			File.WriteAllText(Path.Combine(ModuleFolder, "savedMarkers.xml"), "not a save file");
+			Assert.Contains("Mod DISABLED during this scene", Run("key ctrl+S"));
 			Assert.Empty(Arrows);
 			Assert.Empty(Areas);
-			Run("tick", "key H");
+			Run("order open", "tick", "key H");
 			Assert.Empty(Arrows);
 			OrderMenu();
 			Run("key H");
